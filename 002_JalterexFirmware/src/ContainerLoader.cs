@@ -87,7 +87,7 @@ namespace Jalterex.Firmware
             deviceId = default(int?);
             // The empty container has version 0.0 and no device id. The first set compares
             // exactly, while the second set and the dictionary ignore case.
-            return new FrameContainer(version, deviceId, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
+            return new FrameContainer(version, deviceId, null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
         }
 
         internal static FrameContainer LoadImage(ArraySegment<byte> input)
@@ -100,7 +100,7 @@ namespace Jalterex.Firmware
                 case 0:
                     int? deviceId;
                     deviceId = DeviceIdParser.Parse(input);
-                    return new FrameContainer(VersionParser.Parse(input), deviceId, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
+                    return new FrameContainer(VersionParser.Parse(input), deviceId, null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
                 default:
                     return CreateEmpty(input);
             }
@@ -192,7 +192,7 @@ namespace Jalterex.Firmware
 
             public override Frame Invoke(RawFrame frame)
             {
-                return FrameDecoder.ah.cf(frame);
+                return FrameDecoder.RawFrames.Decode(frame);
             }
         }
     }
@@ -326,7 +326,7 @@ namespace Jalterex.Firmware
     {
         public static Frame Decode(this RawFrame frame)
         {
-            return FrameDecoder.ah.cf(frame);
+            return FrameDecoder.RawFrames.Decode(frame);
         }
     }
 

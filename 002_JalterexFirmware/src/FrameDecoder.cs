@@ -15,7 +15,7 @@ namespace Jalterex.Firmware
         switch (r.Kind)
         {
           // A kind-1 record whose id is not the version id falls through to unknown.
-          case 1:
+          case FrameKind.Version:
             {
               if (r.Id == FrameTypeIds.Version)
               {
@@ -27,7 +27,7 @@ namespace Jalterex.Firmware
         }
         switch (r.Kind)
         {
-          case 2:
+          case FrameKind.UInt32:
             {
               var r1 = r.Payload;
               // A kind-2 payload of any length other than four bytes is kept as unknown.
@@ -43,17 +43,17 @@ namespace Jalterex.Firmware
         }
         switch (r.Kind)
         {
-          case 3:
+          case FrameKind.Blob:
             {
               return Frame.NewBlob(r.Id, r.Payload);
             }
-          case 4:
+          case FrameKind.Set:
             {
               var r1 = r.Id;
               var r2 = r.Payload;
               return Frame.NewSet(r1, DecodeSet(r2));
             }
-          case 5:
+          case FrameKind.Map:
             {
               var r1 = r.Id;
               var r2 = r.Payload;

@@ -72,7 +72,7 @@ namespace Jalterex.Firmware.Internal
                 // to the final false.
                 case 2:
                     Jalterex.Firmware.Frame.UInt32 uintFrame = (Jalterex.Firmware.Frame.UInt32)frame;
-                    Guid typeId = uintFrame.풚;
+                    Guid typeId = uintFrame.Id;
                     if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.DeviceId) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.SpecId))
                     {
                         return true;
@@ -80,17 +80,17 @@ namespace Jalterex.Firmware.Internal
                     break;
                 case 3:
                     Jalterex.Firmware.Frame.Blob blobFrame = (Jalterex.Firmware.Frame.Blob)frame;
-                    return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(blobFrame.풚, Jalterex.Firmware.FrameTypeIds.Image);
+                    return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(blobFrame.Id, Jalterex.Firmware.FrameTypeIds.Image);
                 case 4:
                     Jalterex.Firmware.Frame.Set setFrame = (Jalterex.Firmware.Frame.Set)frame;
-                    typeId = setFrame.풚;
+                    typeId = setFrame.Id;
                     if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.Devices))
                         return true;
                     else
                         return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.FirmareNames);
                 case 5:
                     Jalterex.Firmware.Frame.Map mapFrame = (Jalterex.Firmware.Frame.Map)frame;
-                    return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(mapFrame.풚, Jalterex.Firmware.FrameTypeIds.Properties);
+                    return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(mapFrame.Id, Jalterex.Firmware.FrameTypeIds.Properties);
             }
 
             return false;
