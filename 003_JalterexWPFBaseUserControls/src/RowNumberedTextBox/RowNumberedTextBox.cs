@@ -11,7 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Microsoft.Win32;
-using Jalterex.Wpf.Localization;
+using Jalterex.WPF.Base.Localization;
 using Jalterex.WPF.Base.Converters;
 using Jalterex.WPF.Base.Extras;
 using Jalterex.WPF.Base.Providers;
