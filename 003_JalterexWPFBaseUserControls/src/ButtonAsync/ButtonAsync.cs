@@ -361,7 +361,8 @@ namespace Jalterex.WPF.Base.UserControls.ButtonAsync
         /// <summary>
         /// The handler is removed from the old command before the new one is hooked. Otherwise the
         /// old command would keep toggling IsEnabled and keep this button reachable. IsEnabled is
-        /// not recomputed here. It changes only when the new command raises CanExecuteChanged.
+        /// recomputed from the new command here, so a command that cannot execute disables the
+        /// button before it ever raises CanExecuteChanged.
         /// </summary>
         private static void OnCommandChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
@@ -370,6 +371,7 @@ namespace Jalterex.WPF.Base.UserControls.ButtonAsync
                 return;
             button.RemoveCanExecuteChanged( e.OldValue as IAsyncCommand );
             button.SetCanExecuteChanged();
+            button.Command_CanExecuteChanged( button, EventArgs.Empty );
         }
 
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register( "Command", typeof( IAsyncCommand ), typeof( ButtonAsync ),
