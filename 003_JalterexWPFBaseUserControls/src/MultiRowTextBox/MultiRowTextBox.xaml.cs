@@ -64,6 +64,9 @@ namespace Jalterex.WPF.Base.UserControls.MultiRowTextBox
         public MultiRowTextBox()
         {
             InitializeComponent();
+            // Each control gets its own rules, since the metadata default is shared by every
+            // instance.
+            ValidationRules = new Collection<ValidationRule>();
             // Wrappers shown by the ListBox. Edits to them are written back to ItemsSource.
             ObservableCollection = new ObservableCollection<TextWrapper>();
             ObservableCollection.CollectionChanged += (OnCollectionChanged);
@@ -239,6 +242,13 @@ namespace Jalterex.WPF.Base.UserControls.MultiRowTextBox
                 return;
             }
 
+            // The wrappers of a previous list are removed first, one by one so that their edit
+            // subscriptions are dropped, and cannot write into the new list.
+            while (currentItem.ObservableCollection.Count > 0)
+            {
+                currentItem.ObservableCollection.RemoveAt(0);
+            }
+
             var index = 0;
             var observableObject = e.NewValue as ObservableCollection<string>;
             // Each string is wrapped with its position, which newItem_PropertyChanged uses to
@@ -365,11 +375,15 @@ namespace Jalterex.WPF.Base.UserControls.MultiRowTextBox
             var inputTextBox = sender as TextBox;
             Binding binding = BindingOperations.GetBinding(inputTextBox, TextBox.TextProperty);
 
-            // Rules are added to each box's binding when it loads. Updating the source right away
-            // shows validation errors before the user types.
+            // Rules are added to each box's binding when it loads, once each, since Loaded fires
+            // again when the box re-enters the visual tree. Updating the source right away shows
+            // validation errors before the user types.
             foreach (ValidationRule rule in ValidationRules)
             {
-                binding.ValidationRules.Add(rule);
+                if (!binding.ValidationRules.Contains(rule))
+                {
+                    binding.ValidationRules.Add(rule);
+                }
 
                 BindingExpression bindingExpression = BindingOperations.GetBindingExpression(inputTextBox, TextBox.TextProperty);
                 bindingExpression.UpdateSource();
