@@ -416,11 +416,16 @@ namespace Jalterex.WPF.Base.UserControls.RowNumberedTextBox
 
         /// <summary>
         /// With no ItemSourcePath the rows are the values themselves, bound with path ".", so they
-        /// are replaced through the list indexer. Pasting starts at the lowest selected row, and
-        /// lines past the last item are ignored.
+        /// are replaced through the list indexer, after the same checks as on the other path.
+        /// Pasting starts at the lowest selected row, and lines past the last item are ignored.
         /// </summary>
         private void InsertPastedData(List<string> data, IList itemsSource, int minItemIndex, int maxItemIndex)
         {
+            if (!PastedDataIsValid(data, minItemIndex, maxItemIndex, typeof(string)))
+            {
+                return;
+            }
+
             // Dispatcher processing is suspended while the list is written, so queued dispatcher
             // work does not run between single assignments.
             using (this.Dispatcher.DisableProcessing())
@@ -450,7 +455,7 @@ namespace Jalterex.WPF.Base.UserControls.RowNumberedTextBox
                 for (int gridStartIndex = minItemIndex, i = 0; gridStartIndex <= maxItemIndex && i < data.Count; gridStartIndex++, i++)
                 {
                     var text = data[i];
-                    var value = propertyDescriptor.Converter?.ConvertTo(text, propertyDescriptor.PropertyType);
+                    var value = propertyDescriptor.Converter?.ConvertFromInvariantString(text);
                     // With a Mask, the value goes through MaskConverter.ConvertBack before it is
                     // stored, the same converter the column binding uses.
                     propertyDescriptor.SetValue(itemsSource[gridStartIndex],
@@ -478,8 +483,8 @@ namespace Jalterex.WPF.Base.UserControls.RowNumberedTextBox
                     return false;
                 }
 
-                //Check ability to paste to specified row item.
-                if (data.Length > MaxRowLength)
+                //Check ability to paste to specified row item. 0 means no limit, as in the editor.
+                if (MaxRowLength > 0 && data.Length > MaxRowLength)
                 {
                     PasteExceptionProvider.SendPasteException($"Unable to Paste. Invalid values on row {gridStartIndex + 1}.");
                     return false;
@@ -577,8 +582,8 @@ namespace Jalterex.WPF.Base.UserControls.RowNumberedTextBox
         }
 
         /// <summary>
-        /// Any change away from Visible empties each row. ClearDataGrid writes "" into a property
-        /// named Value found by reflection on every item.
+        /// Any change away from Visible empties each row. ClearDataGrid writes "" into the
+        /// ItemSourcePath property of every item or, with no ItemSourcePath, in place of each value.
         /// </summary>
         private static void VisibilityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -602,9 +607,13 @@ namespace Jalterex.WPF.Base.UserControls.RowNumberedTextBox
             {
                 return;
             }
-            foreach (var i in DataGridElement.Items)
+            var itemsSource = DataGridElement.ItemsSource as IList;
+            for (int index = 0; index < (itemsSource?.Count ?? 0); index++)
             {
-                i.GetType().GetProperty("Value").SetValue(i, "");
+                if (string.IsNullOrWhiteSpace(ItemSourcePath))
+                    itemsSource[index] = "";
+                else
+                    TypeDescriptor.GetProperties(itemsSource[index])[ItemSourcePath].SetValue(itemsSource[index], "");
             }
         }
     }
