@@ -92,8 +92,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
         /// </summary>
         public override void OnApplyTemplate()
         {
-            BorderElement = GetTemplateChild( "Border" ) as Border;
-            ContentPresenterElement = GetTemplateChild( "ContentPresenter" ) as ContentPresenter;
+            BorderElement = GetTemplateChild( "BorderElement" ) as Border;
+            ContentPresenterElement = GetTemplateChild( "ContentPresenterElement" ) as ContentPresenter;
         }
 
 
