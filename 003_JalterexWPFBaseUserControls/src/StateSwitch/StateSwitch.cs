@@ -323,6 +323,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                     Content = content,
                     ContentTemplate = control.ItemTemplate,
                     Style = control.ItemStyle,
+                    OnItemMouseUpPredicate = control.OnItemMouseUpPredicate,
                     IsChecked = state == control.State
                 };
 
@@ -335,8 +336,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
 
         /// <summary>
         /// Walks a dotted path such as "A.B" one public property at a time by reflection. If a
-        /// segment is not found, or the result does not parse as an int, the position-based state
-        /// is kept. A string value "3" parses to 3.
+        /// segment is not found or is reached through a null, or the result does not parse as an
+        /// int, the position-based state is kept. A string value "3" parses to 3.
         /// </summary>
         private static int ProcessItemStates(StateSwitch control, object item, int state)
         {
@@ -347,7 +348,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             object value = item;
             foreach (var path in paths)
             {
-                var property = value.GetType().GetProperty(path);
+                var property = value?.GetType().GetProperty(path);
                 if (property != null)
                 {
                     value = property.GetValue(value, null);
@@ -380,7 +381,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             object value = item;
             foreach (var path in paths)
             {
-                var property = value.GetType().GetProperty(path);
+                var property = value?.GetType().GetProperty(path);
                 if (property == null)
                 {
                     value = null;
@@ -519,14 +520,14 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
 
             // This counts the collapsed children.
             var childsVisibleCount = Children.Count(child => child.Visibility == Visibility.Collapsed);
-            // With 5 children, none collapsed, and ButtonsInRow 2, this gives 5 / 2 = 2 rows. The
+            // With 5 visible children and ButtonsInRow 2, this gives 5 / 2 = 2 rows. The
             // remainder 1 adds a third row. A single child gives 0 rows, which is raised to 1.
             var rowCount = (Children.Count - childsVisibleCount) / ButtonsInRow;
             if (rowCount == 0)
             {
                 rowCount++;
             }
-            else if (Children.Count % ButtonsInRow > 0)
+            else if ((Children.Count - childsVisibleCount) % ButtonsInRow > 0)
             {
                 rowCount++;
             }
@@ -573,7 +574,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             {
                 rowCount++;
             }
-            else if (Children.Count % ButtonsInRow > 0)
+            else if ((Children.Count - childsVisibleCount) % ButtonsInRow > 0)
             {
                 rowCount++;
             }
@@ -594,11 +595,10 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                     columnCount = 0;
                 }
 
-                // A collapsed child still uses up a column slot, but left does not advance past
-                // it.
-                columnCount++;
+                // A collapsed child uses up no column slot, and left does not advance past it.
                 if (child.Visibility != Visibility.Collapsed)
                 {
+                    columnCount++;
                     child.Width = itemWidth;
                     child.Height = itemHeight;
                     var childLocation = new Point(left, top);

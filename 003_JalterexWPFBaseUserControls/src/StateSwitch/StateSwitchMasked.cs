@@ -341,7 +341,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                                 Content = content,
                                 ContentTemplate = control.ItemTemplate,
                                 Style = control.ItemStyle,
-                                IsChecked = state == control.State
+                                // Checked when State has this button's bit set.
+                                IsChecked = (control.State & (1 << state)) != 0
                             };
                 // Goes through Children.Add, so the collection handler wires the button into the
                 // tree and into CheckMask.
@@ -360,7 +361,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             var stateItem = item;
             foreach (var pathItem in stateItems)
             {
-                var propertyInfo = stateItem.GetType().GetProperty(pathItem);
+                var propertyInfo = stateItem?.GetType().GetProperty(pathItem);
                 if (propertyInfo != null)
                 {
                     stateItem = propertyInfo.GetValue(stateItem, null);
@@ -387,7 +388,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             var contentItem = item;
             foreach (var pathItem in contentItems)
             {
-                var propertyInfo = contentItem.GetType().GetProperty(pathItem);
+                var propertyInfo = contentItem?.GetType().GetProperty(pathItem);
                 if (propertyInfo != null)
                 {
                     contentItem = propertyInfo.GetValue(contentItem, null);
@@ -470,10 +471,11 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
 
             control._maskIndexes.Clear();
             var hex = e.NewValue.ToString();
-            // Every byte needs two digits. A '0' goes before the last digit, so "B" becomes "0B".
+            // Every byte needs two digits. A '0' goes in front, so "B" becomes "0B" and "B01"
+            // becomes "0B01".
             if ((hex.Length % 2) > 0)
             {
-                hex = hex.Insert(hex.Length - 1, "0");
+                hex = hex.Insert(0, "0");
             }
 
             // "00" allows nothing specific. The list stays empty, so every combination is
@@ -567,7 +569,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             {
                 rows++;
             }
-            else if (Children.Count % ButtonsInRow > 0)
+            else if ((Children.Count - hiddenChildrenCount) % ButtonsInRow > 0)
             {
                 rows++;
             }
@@ -611,7 +613,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             {
                 rows++;
             }
-            else if (Children.Count % ButtonsInRow > 0)
+            else if ((Children.Count - hiddenChildrenCount) % ButtonsInRow > 0)
             {
                 rows++;
             }
@@ -627,8 +629,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             int i = 0;
             foreach (StateItemMasked child in Children)
             {
-                // The column counter also counts collapsed buttons, so a collapsed button uses up
-                // a slot in its row.
+                // The column counter counts visible buttons only, so a collapsed button uses up
+                // no slot in its row.
                 if (i >= ButtonsInRow)
                 {
                     yPos += maskItemHeight;
@@ -636,10 +638,9 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                     i = 0;
                 }
 
-                i++;
-
                 if (child.Visibility != Visibility.Collapsed)
                 {
+                    i++;
                     // Width and Height are written as local values so each visible button fills
                     // its cell exactly.
                     child.Width = itemWidth;
