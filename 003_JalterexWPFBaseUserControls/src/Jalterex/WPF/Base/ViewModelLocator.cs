@@ -16,8 +16,9 @@ namespace Jalterex.WPF.Base
             _events = new Dictionary<EventInfo, ViewModel>();
 
             // Only direct subclasses of ViewModel in the entry assembly are found; a type deriving
-            // from another view model is skipped. Each needs a public parameterless constructor.
-            Type[] viewModels = Assembly.GetEntryAssembly().GetTypes().Where(x => x.BaseType == typeof(ViewModel)).Where(type => type.Name != GetType().Name).ToArray();
+            // from another view model is skipped. Each needs a public parameterless constructor. A
+            // host with no entry assembly, such as a designer, gets no view models.
+            Type[] viewModels = (Assembly.GetEntryAssembly()?.GetTypes() ?? Type.EmptyTypes).Where(x => x.BaseType == typeof(ViewModel)).Where(type => type.Name != GetType().Name).ToArray();
             foreach (Type type in viewModels)
             {
                 try
