@@ -276,12 +276,15 @@ namespace Jalterex.Functional
             return result;
         }
 
-        public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> taskResult, Action<T> action)
+        /// <summary>
+        /// The action sees the failed result, since a failure carries no value.
+        /// </summary>
+        public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> taskResult, Action<Result<T>> action)
         {
             var result = await taskResult;
             if (result.IsFailure)
             {
-                action(result.Value);
+                action(result);
             }
 
             return result;

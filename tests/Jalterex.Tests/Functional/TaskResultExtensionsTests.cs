@@ -33,7 +33,10 @@ namespace Jalterex.Tests.Functional
             var recovered = await Task.FromResult(Result.Fail<int>("first")).OnFailure(() => Ok());
             var replaced = await Task.FromResult(Result.Fail<int>("first")).OnFailure(() => Fail("second"));
             var replacedPlain = await Fail("first").OnFailure(() => Ok());
+            string seen = null;
+            await Task.FromResult(Result.Fail<int>("first")).OnFailure(failed => seen = failed.Error);
 
+            Assert.Equal("first", seen);
             Assert.Equal("first", recovered.Error);
             Assert.Equal("second", replaced.Error);
             Assert.True(replacedPlain.IsSuccess);
