@@ -7,36 +7,36 @@ using Jalterex.Firmware.Internal;
 namespace Jalterex.Firmware
 {
     /// <summary>
-    /// The content of a firmware file: the header values (version 풚, device id q, spec id 푐,
-    /// image r, devices s, firmware names t, properties u) and all its frames v.
+    /// The content of a firmware file: the header values (version, device id, spec id, image,
+    /// devices, firmware names, properties) and all its frames.
     /// </summary>
     [Serializable]
     public sealed class FrameContainer
     {
-        public readonly Version 풚;
-        public readonly int? q;
-        public readonly int? 푐;
-        public readonly ArraySegment<byte> r;
-        public readonly ISet<string> s;
-        public readonly ISet<string> t;
-        public readonly IDictionary<string, string> u;
-        public readonly IEnumerable<Frame> v;
+        public readonly Version Version;
+        public readonly int? DeviceId;
+        public readonly int? SpecId;
+        public readonly ArraySegment<byte> Image;
+        public readonly ISet<string> Devices;
+        public readonly ISet<string> FirmwareNames;
+        public readonly IDictionary<string, string> Properties;
+        public readonly IEnumerable<Frame> AllFrames;
 
-        public FrameContainer(Version 풚, int? q, int? 푐, ArraySegment<byte> r, ISet<string> s, ISet<string> t, IDictionary<string, string> u, IEnumerable<Frame> v)
+        public FrameContainer(Version version, int? deviceId, int? specId, ArraySegment<byte> image, ISet<string> devices, ISet<string> firmwareNames, IDictionary<string, string> properties, IEnumerable<Frame> allFrames)
         {
-            this.풚 = 풚;
-            this.q = q;
-            this.푐 = 푐;
-            this.r = r;
-            this.s = s;
-            this.t = t;
-            this.u = u;
-            this.v = v;
+            Version = version;
+            DeviceId = deviceId;
+            SpecId = specId;
+            Image = image;
+            Devices = devices;
+            FirmwareNames = firmwareNames;
+            Properties = properties;
+            AllFrames = allFrames;
         }
 
         /// <summary>
-        /// Header frames, picked by their type ids, fill the header values; v keeps every frame.
-        /// A header that no frame gives stays empty.
+        /// Header frames, picked by their type ids, fill the header values; AllFrames keeps every
+        /// frame. A header that no frame gives stays empty.
         /// </summary>
         public static FrameContainer FromFrames(IEnumerable<Frame> frames)
         {
@@ -67,7 +67,7 @@ namespace Jalterex.Firmware
                     case Frame.Set set when set.Id == FrameTypeIds.Devices:
                         devices = set.Items;
                         break;
-                    case Frame.Set set when set.Id == FrameTypeIds.FirmareNames:
+                    case Frame.Set set when set.Id == FrameTypeIds.FirmwareNames:
                         firmwareNames = set.Items;
                         break;
                     case Frame.Map map when map.Id == FrameTypeIds.Properties:
@@ -79,7 +79,7 @@ namespace Jalterex.Firmware
         }
 
         /// <summary>
-        /// The header frames in their fixed order, then the other frames of v.
+        /// The header frames in their fixed order, then the other frames of AllFrames.
         /// </summary>
         public IEnumerable<Frame> Frames
         {

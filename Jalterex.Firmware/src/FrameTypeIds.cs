@@ -18,7 +18,7 @@ namespace Jalterex.Firmware
 
         public static readonly Guid Devices = FrameHelpers.SetFrameId;
 
-        public static readonly Guid FirmareNames = FrameHelpers.UnknownFrameId;
+        public static readonly Guid FirmwareNames = FrameHelpers.UnknownFrameId;
 
         public static readonly Guid Properties = FrameHelpers.MapFrameId;
     }

@@ -43,13 +43,13 @@ namespace Jalterex.Example
 
         private static void Print(FrameContainer container)
         {
-            Console.WriteLine($"version: {container.풚}");
-            Console.WriteLine($"device id: {container.q}");
-            Console.WriteLine($"spec id: {container.푐}");
-            Console.WriteLine($"image size: {container.r.Count}");
-            Console.WriteLine($"devices: {Join(container.s)}");
-            Console.WriteLine($"firmware names: {Join(container.t)}");
-            Console.WriteLine($"properties: {Join(container.u?.Select(entry => entry.Key + "=" + entry.Value))}");
+            Console.WriteLine($"version: {container.Version}");
+            Console.WriteLine($"device id: {container.DeviceId}");
+            Console.WriteLine($"spec id: {container.SpecId}");
+            Console.WriteLine($"image size: {container.Image.Count}");
+            Console.WriteLine($"devices: {Join(container.Devices)}");
+            Console.WriteLine($"firmware names: {Join(container.FirmwareNames)}");
+            Console.WriteLine($"properties: {Join(container.Properties?.Select(entry => entry.Key + "=" + entry.Value))}");
             foreach (Frame frame in container.Frames)
             {
                 Console.WriteLine($"frame: {Describe(frame)}");

@@ -14,35 +14,36 @@ namespace Jalterex.Firmware.Internal
         {
             int hash = 0;
             // Each step folds the next field in as constant + fieldHash + (hash << 6) + (hash >>
-            // 2), from v back to 풚. The arithmetic wraps on overflow. Starting from 0, a v hash of
-            // 5 gives -1640531527 + 5 + 0 = -1640531522. Any field used by AreEqual must also be
-            // folded in here, so that equal containers hash alike.
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(comparer, container.v) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IDictionary<string, string>>(comparer, container.u) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ISet<string>>(comparer, container.t) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ISet<string>>(comparer, container.s) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ArraySegment<byte>>(comparer, container.r) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int?>(comparer, container.푐) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int?>(comparer, container.q) + (((hash << 6) + (hash >> 2))));
-            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Version>(comparer, container.풚) + (((hash << 6) + (hash >> 2))));
+            // 2), from AllFrames back to Version. The arithmetic wraps on overflow. Starting from 0,
+            // an AllFrames hash of 5 gives -1640531527 + 5 + 0 = -1640531522. Any field used by
+            // AreEqual must also be folded in here, so that equal containers hash alike.
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(comparer, container.AllFrames) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IDictionary<string, string>>(comparer, container.Properties) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ISet<string>>(comparer, container.FirmwareNames) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ISet<string>>(comparer, container.Devices) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ArraySegment<byte>>(comparer, container.Image) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int?>(comparer, container.SpecId) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int?>(comparer, container.DeviceId) + (((hash << 6) + (hash >> 2))));
+            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Version>(comparer, container.Version) + (((hash << 6) + (hash >> 2))));
             return hash;
         }
 
         /// <summary>
-        /// Compares 풚, q, 푐, r, s, t, u and then v, and returns false at the first field that
-        /// differs. Every field goes through the given comparer, so sets, the map and the frame
-        /// sequence are compared in whatever way that comparer defines.
+        /// Compares Version, DeviceId, SpecId, Image, Devices, FirmwareNames, Properties and then
+        /// AllFrames, and returns false at the first field that differs. Every field goes through
+        /// the given comparer, so sets, the map and the frame sequence are compared in whatever way
+        /// that comparer defines.
         /// </summary>
         internal static bool AreEqual(Jalterex.Firmware.FrameContainer left, Jalterex.Firmware.FrameContainer right, IEqualityComparer comparer, Unit unit)
         {
-            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Version>(comparer, left.풚, right.풚))
-                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comparer, left.q, right.q))
-                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comparer, left.푐, right.푐))
-                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ArraySegment<byte>>(comparer, left.r, right.r))
-                            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ISet<string>>(comparer, left.s, right.s))
-                                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ISet<string>>(comparer, left.t, right.t))
-                                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IDictionary<string, string>>(comparer, left.u, right.u))
-                                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(comparer, left.v, right.v);
+            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Version>(comparer, left.Version, right.Version))
+                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comparer, left.DeviceId, right.DeviceId))
+                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int?>(comparer, left.SpecId, right.SpecId))
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ArraySegment<byte>>(comparer, left.Image, right.Image))
+                            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ISet<string>>(comparer, left.Devices, right.Devices))
+                                if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ISet<string>>(comparer, left.FirmwareNames, right.FirmwareNames))
+                                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IDictionary<string, string>>(comparer, left.Properties, right.Properties))
+                                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(comparer, left.AllFrames, right.AllFrames);
                                     else
                                         return false;
                                 else
@@ -87,7 +88,7 @@ namespace Jalterex.Firmware.Internal
                     if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.Devices))
                         return true;
                     else
-                        return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.FirmareNames);
+                        return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(typeId, Jalterex.Firmware.FrameTypeIds.FirmwareNames);
                 case 5:
                     Jalterex.Firmware.Frame.Map mapFrame = (Jalterex.Firmware.Frame.Map)frame;
                     return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(mapFrame.Id, Jalterex.Firmware.FrameTypeIds.Properties);
@@ -142,11 +143,11 @@ namespace Jalterex.Firmware.Internal
             {
                 if (state == 0)
                 {
-                    // A version frame is always emitted. A null 풚 yields version 0.0 instead.
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Version>(container.풚, null))
+                    // A version frame is always emitted. A null Version yields version 0.0 instead.
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Version>(container.Version, null))
                     {
                         state = 1;
-                        current = Jalterex.Firmware.Frame.NewVersion(container.풚);
+                        current = Jalterex.Firmware.Frame.NewVersion(container.Version);
                         return 1;
                     }
                     else
@@ -159,60 +160,60 @@ namespace Jalterex.Firmware.Internal
                     }
                 }
 
-                if (state < 3 && container.q.HasValue)
+                if (state < 3 && container.DeviceId.HasValue)
                 {
                     state = 3;
-                    // The int is cast unchecked to uint, so a negative q wraps. For example, -1
-                    // becomes 4294967295. The same applies to 푐 below.
-                    current = Jalterex.Firmware.Frame.NewUInt32(Jalterex.Firmware.FrameTypeIds.DeviceId, (uint)container.q.GetValueOrDefault());
+                    // The int is cast unchecked to uint, so a negative DeviceId wraps. For example,
+                    // -1 becomes 4294967295. The same applies to SpecId below.
+                    current = Jalterex.Firmware.Frame.NewUInt32(Jalterex.Firmware.FrameTypeIds.DeviceId, (uint)container.DeviceId.GetValueOrDefault());
                     return 1;
                 }
 
-                if (state < 4 && container.푐.HasValue)
+                if (state < 4 && container.SpecId.HasValue)
                 {
                     state = 4;
-                    current = Jalterex.Firmware.Frame.NewUInt32(Jalterex.Firmware.FrameTypeIds.SpecId, (uint)container.푐.GetValueOrDefault());
+                    current = Jalterex.Firmware.Frame.NewUInt32(Jalterex.Firmware.FrameTypeIds.SpecId, (uint)container.SpecId.GetValueOrDefault());
                     return 1;
                 }
 
                 // The image frame depends only on a non-null backing array. An empty segment over
                 // an array is still emitted.
-                if (state < 5 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<byte[]>(container.r.Array, null))
+                if (state < 5 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<byte[]>(container.Image.Array, null))
                 {
                     state = 5;
-                    current = Jalterex.Firmware.Frame.NewBlob(Jalterex.Firmware.FrameTypeIds.Image, container.r);
+                    current = Jalterex.Firmware.Frame.NewBlob(Jalterex.Firmware.FrameTypeIds.Image, container.Image);
                     return 1;
                 }
 
                 // A set that is null or empty is skipped, and no frame is produced for it. The
-                // same applies to t and u below.
-                if (state < 6 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ISet<string>>(container.s, null) && (container.s).Count > 0)
+                // same applies to FirmwareNames and Properties below.
+                if (state < 6 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ISet<string>>(container.Devices, null) && container.Devices.Count > 0)
                 {
                     state = 6;
-                    current = Jalterex.Firmware.Frame.NewSet(Jalterex.Firmware.FrameTypeIds.Devices, container.s);
+                    current = Jalterex.Firmware.Frame.NewSet(Jalterex.Firmware.FrameTypeIds.Devices, container.Devices);
                     return 1;
                 }
 
-                if (state < 7 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ISet<string>>(container.t, null) && (container.t).Count > 0)
+                if (state < 7 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ISet<string>>(container.FirmwareNames, null) && container.FirmwareNames.Count > 0)
                 {
                     state = 7;
-                    current = Jalterex.Firmware.Frame.NewSet(Jalterex.Firmware.FrameTypeIds.FirmareNames, container.t);
+                    current = Jalterex.Firmware.Frame.NewSet(Jalterex.Firmware.FrameTypeIds.FirmwareNames, container.FirmwareNames);
                     return 1;
                 }
 
-                if (state < 8 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<IDictionary<string, string>>(container.u, null) && (container.u).Count > 0)
+                if (state < 8 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<IDictionary<string, string>>(container.Properties, null) && container.Properties.Count > 0)
                 {
                     state = 8;
-                    current = Jalterex.Firmware.Frame.NewMap(Jalterex.Firmware.FrameTypeIds.Properties, container.u);
+                    current = Jalterex.Firmware.Frame.NewMap(Jalterex.Firmware.FrameTypeIds.Properties, container.Properties);
                     return 1;
                 }
 
-                // The frames in v are emitted after all the fixed frames, and only those that
-                // filter accepts. A null v emits nothing more.
-                if (state < 9 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(container.v, null))
+                // The frames in AllFrames are emitted after all the fixed frames, and only those
+                // that filter accepts. A null AllFrames emits nothing more.
+                if (state < 9 && !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<IEnumerable<Jalterex.Firmware.Frame>>(container.AllFrames, null))
                 {
                     state = 9;
-                    next = SeqModule.Filter(filter, container.v);
+                    next = SeqModule.Filter(filter, container.AllFrames);
                     return 2;
                 }
 

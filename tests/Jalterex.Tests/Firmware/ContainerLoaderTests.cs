@@ -19,19 +19,19 @@ namespace Jalterex.Tests.Firmware
 
         private static void AssertContent(FrameContainer container)
         {
-            Assert.Equal(new Version(1, 2, 3), container.풚);
-            Assert.Equal(7, container.q);
-            Assert.Equal(new[] { "alpha", "beta" }, container.s.OrderBy(x => x));
+            Assert.Equal(new Version(1, 2, 3), container.Version);
+            Assert.Equal(7, container.DeviceId);
+            Assert.Equal(new[] { "alpha", "beta" }, container.Devices.OrderBy(x => x));
             Assert.Equal(new byte[] { 9, 8 }, ((Frame.Blob)container.Frames.Last()).Data.ToArray());
         }
 
         private static void AssertEmpty(FrameContainer container, byte[] bytes)
         {
-            Assert.Equal(new Version(), container.풚);
-            Assert.Null(container.q);
-            Assert.Same(bytes, container.r.Array);
-            Assert.Equal(bytes.Length, container.r.Count);
-            Assert.Empty(container.s);
+            Assert.Equal(new Version(), container.Version);
+            Assert.Null(container.DeviceId);
+            Assert.Same(bytes, container.Image.Array);
+            Assert.Equal(bytes.Length, container.Image.Count);
+            Assert.Empty(container.Devices);
         }
 
         [Theory]
@@ -81,10 +81,10 @@ namespace Jalterex.Tests.Firmware
         {
             var container = ContainerLoader.FromArray("firmware.795693348", new ArraySegment<byte>(Image(ImageMarker, "1234", "2.5.1")));
 
-            Assert.Equal(1234, container.q);
-            Assert.Equal(new Version(2, 5, 1), container.풚);
-            Assert.Null(container.푐);
-            Assert.Equal(400, container.r.Count);
+            Assert.Equal(1234, container.DeviceId);
+            Assert.Equal(new Version(2, 5, 1), container.Version);
+            Assert.Null(container.SpecId);
+            Assert.Equal(400, container.Image.Count);
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace Jalterex.Tests.Firmware
         {
             var container = ContainerLoader.FromArray("firmware.795693348", new ArraySegment<byte>(Image(ImageMarker, "123456789", "2.5.1")));
 
-            Assert.Null(container.q);
+            Assert.Null(container.DeviceId);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Jalterex.Tests.Firmware
         {
             Frame.NewBlob(OtherId, new ArraySegment<byte>(new byte[] { 1 })),
             Frame.NewMap(FrameTypeIds.Properties, new Dictionary<string, string> { ["k"] = "v" }),
-            Frame.NewSet(FrameTypeIds.FirmareNames, new HashSet<string> { "fw" }),
+            Frame.NewSet(FrameTypeIds.FirmwareNames, new HashSet<string> { "fw" }),
             Frame.NewSet(FrameTypeIds.Devices, new HashSet<string> { "dev" }),
             Frame.NewBlob(FrameTypeIds.Image, new ArraySegment<byte>(new byte[] { 2 })),
             Frame.NewUInt32(FrameTypeIds.SpecId, 3),
