@@ -43,7 +43,7 @@ namespace Jalterex.Firmware
         internal static FrameContainer LoadLegacy(ArraySegment<byte> input)
         {
             Frame[] frames;
-            frames = LegacyFrameReader.decode(input);
+            frames = LegacyFrameReader.Decode(input);
             return FrameContainer.FromFrames(frames);
         }
 
@@ -117,13 +117,13 @@ namespace Jalterex.Firmware
                 // two suffixes takes the earlier branch. Matching ignores case.
                 if (name.EndsWith(o.ay(795693415), StringComparison.OrdinalIgnoreCase))
                 {
-                    frames = LegacyFrameReader.decode(input);
+                    frames = LegacyFrameReader.Decode(input);
                     return FrameContainer.FromFrames(frames);
                 }
 
                 if (name.EndsWith(o.ay(795693332), StringComparison.OrdinalIgnoreCase))
                 {
-                    frames = LegacyFrameReader.decode(input);
+                    frames = LegacyFrameReader.Decode(input);
                     return FrameContainer.FromFrames(frames);
                 }
 
@@ -345,7 +345,7 @@ namespace Jalterex.Firmware
         [CompilationArgumentCounts(new int[] { 1, 1, 1, })]
         internal static ArraySegment<byte> Decrypt(byte[] salt, byte[] iv, byte[] data)
         {
-            return ck(ck(GetKey(), salt, 1000, 32), iv, data);
+            return DecryptAes(DeriveKey(GetKey(), salt, 1000, 32), iv, data);
         }
 
         internal static RawFrame[] Read(ArraySegment<byte> input)
@@ -357,7 +357,7 @@ namespace Jalterex.Firmware
             byte[] payload;
             ArraySegment<byte> content;
             bool valid;
-            parts = ck(input);
+            parts = SplitPackage(input);
             signature = parts.Item4;
             salt = parts.Item1;
             iv = parts.Item2;
@@ -365,16 +365,16 @@ namespace Jalterex.Firmware
             // The key is derived from the key material and the per-file salt with 1000 rounds into
             // 32 bytes, and is then used with the iv to decrypt the payload. This is the same
             // chain as in Decrypt.
-            content = cx(ck(ck(GetKey(), salt, 1000, 32), iv, payload));
+            content = FrameData(DecryptAes(DeriveKey(GetKey(), salt, 1000, 32), iv, payload));
             // The signature is checked against the decrypted content, not the ciphertext, and
             // before any frame is parsed. A mismatch throws, so a tampered payload never produces
             // frames.
-            valid = n.an(o.ay(795694472), signature, n.an(o.ay(795694472), content));
+            valid = Signature.Verify(o.ay(795694472), signature, Signature.Sign(o.ay(795694472), content));
             if (!valid)
             {
                 throw new Exception(o.ay(795693545));
             }
-            return cw(content);
+            return ReadFrames(content);
         }
         [Serializable]
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto), SpecialName]

@@ -10,7 +10,7 @@ namespace Jalterex.Firmware
         /// <summary>
         /// Reads every frame of the segment.
         /// </summary>
-        internal static RawFrame[] cw(ArraySegment<byte> input)
+        internal static RawFrame[] ReadFrames(ArraySegment<byte> input)
         {
             MemoryStream stream = new MemoryStream(input.Array, input.Offset, input.Count);
             BinaryReader reader = new BinaryReader(stream);
@@ -21,7 +21,7 @@ namespace Jalterex.Firmware
         /// Splits a package into salt, iv, payload and signature. After the 4-byte marker each
         /// part is an Int32 length followed by its bytes.
         /// </summary>
-        internal static Tuple<byte[], byte[], byte[], byte[]> ck(ArraySegment<byte> input)
+        internal static Tuple<byte[], byte[], byte[], byte[]> SplitPackage(ArraySegment<byte> input)
         {
             BinaryReader reader = new BinaryReader(new MemoryStream(input.Array, input.Offset, input.Count));
             reader.ReadInt32();
@@ -35,7 +35,7 @@ namespace Jalterex.Firmware
         /// <summary>
         /// Derives a key of the given length with PBKDF2.
         /// </summary>
-        internal static byte[] ck(byte[] key, byte[] salt, int iterations, int length)
+        internal static byte[] DeriveKey(byte[] key, byte[] salt, int iterations, int length)
         {
             using (Rfc2898DeriveBytes derive = new Rfc2898DeriveBytes(key, salt, iterations))
             {
@@ -46,7 +46,7 @@ namespace Jalterex.Firmware
         /// <summary>
         /// Decrypts with AES in CBC mode.
         /// </summary>
-        internal static ArraySegment<byte> ck(byte[] key, byte[] iv, byte[] data)
+        internal static ArraySegment<byte> DecryptAes(byte[] key, byte[] iv, byte[] data)
         {
             using (Aes aes = Aes.Create())
             using (ICryptoTransform decryptor = aes.CreateDecryptor(key, iv))
@@ -58,7 +58,7 @@ namespace Jalterex.Firmware
         /// <summary>
         /// The decrypted content is the frames as they are.
         /// </summary>
-        internal static ArraySegment<byte> cx(ArraySegment<byte> content)
+        internal static ArraySegment<byte> FrameData(ArraySegment<byte> content)
         {
             return content;
         }
@@ -69,9 +69,9 @@ namespace Jalterex.Firmware
         /// <summary>
         /// The frame layout of a package's content, with no marker and no encryption.
         /// </summary>
-        internal static Frame[] decode(ArraySegment<byte> input)
+        internal static Frame[] Decode(ArraySegment<byte> input)
         {
-            return Array.ConvertAll(RawFrameReader.cw(input), FrameDecoder.Decode);
+            return Array.ConvertAll(RawFrameReader.ReadFrames(input), FrameDecoder.Decode);
         }
     }
 }

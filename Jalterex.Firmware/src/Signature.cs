@@ -8,9 +8,9 @@ namespace Jalterex.Firmware
     /// <summary>
     /// Signs content with HMAC-SHA256 and checks a signature.
     /// </summary>
-    static class n
+    static class Signature
     {
-        internal static byte[] an(string key, ArraySegment<byte> content)
+        internal static byte[] Sign(string key, ArraySegment<byte> content)
         {
             using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key)))
             {
@@ -18,7 +18,7 @@ namespace Jalterex.Firmware
             }
         }
 
-        internal static bool an(string key, byte[] signature, byte[] digest)
+        internal static bool Verify(string key, byte[] signature, byte[] digest)
         {
             return signature.SequenceEqual(digest);
         }
