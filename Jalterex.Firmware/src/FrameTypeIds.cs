@@ -10,16 +10,16 @@ namespace Jalterex.Firmware
     {
         public static readonly Guid Version = FrameHelpers.VersionFrameId;
 
-        public static readonly Guid DeviceId = FrameHelpers.UInt32FrameId;
+        public static readonly Guid DeviceId = FrameHelpers.DeviceIdFrameId;
 
-        public static readonly Guid SpecId = FrameHelpers.AdditionalFrameId;
+        public static readonly Guid SpecId = FrameHelpers.SpecIdFrameId;
 
-        public static readonly Guid Image = FrameHelpers.BlobFrameId;
+        public static readonly Guid Image = FrameHelpers.ImageFrameId;
 
-        public static readonly Guid Devices = FrameHelpers.SetFrameId;
+        public static readonly Guid Devices = FrameHelpers.DevicesFrameId;
 
-        public static readonly Guid FirmwareNames = FrameHelpers.UnknownFrameId;
+        public static readonly Guid FirmwareNames = FrameHelpers.FirmwareNamesFrameId;
 
-        public static readonly Guid Properties = FrameHelpers.MapFrameId;
+        public static readonly Guid Properties = FrameHelpers.PropertiesFrameId;
     }
 }

@@ -17,25 +17,25 @@ namespace Internal {
     internal static class FrameHelpers {
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid UnknownFrameId;
+        internal static readonly Guid FirmwareNamesFrameId;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static readonly Guid VersionFrameId;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid UInt32FrameId;
+        internal static readonly Guid DeviceIdFrameId;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid BlobFrameId;
+        internal static readonly Guid ImageFrameId;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid SetFrameId;
+        internal static readonly Guid DevicesFrameId;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid MapFrameId;
+        internal static readonly Guid PropertiesFrameId;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Guid AdditionalFrameId;
+        internal static readonly Guid SpecIdFrameId;
         
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static int ComparisonCount;
@@ -253,13 +253,13 @@ namespace Internal {
         /// TypeInitializationException.
         /// </summary>
         static FrameHelpers() {
-            UnknownFrameId = Guid.Parse(StringTable.UnknownFrameIdText());
+            FirmwareNamesFrameId = Guid.Parse(StringTable.UnknownFrameIdText());
             VersionFrameId = Guid.Parse(StringTable.VersionFrameIdText());
-            UInt32FrameId = Guid.Parse(StringTable.UInt32FrameIdText());
-            BlobFrameId = Guid.Parse(StringTable.BlobFrameIdText());
-            SetFrameId = Guid.Parse(StringTable.SetFrameIdText());
-            MapFrameId = Guid.Parse(StringTable.MapFrameIdText());
-            AdditionalFrameId = Guid.Parse(StringTable.AdditionalFrameIdText());
+            DeviceIdFrameId = Guid.Parse(StringTable.UInt32FrameIdText());
+            ImageFrameId = Guid.Parse(StringTable.BlobFrameIdText());
+            DevicesFrameId = Guid.Parse(StringTable.SetFrameIdText());
+            PropertiesFrameId = Guid.Parse(StringTable.MapFrameIdText());
+            SpecIdFrameId = Guid.Parse(StringTable.AdditionalFrameIdText());
         }
     }
 }
