@@ -42,31 +42,25 @@ namespace Jalterex.Firmware
     {
         internal static FrameContainer LoadLegacy(ArraySegment<byte> input)
         {
-            Frame[] frames;
-            frames = LegacyFrameReader.Decode(input);
-            return FrameContainer.FromFrames(frames);
+            return FrameContainer.FromFrames(LegacyFrameReader.Decode(input));
         }
 
         internal static FrameContainer LoadRaw(ArraySegment<byte> input)
         {
-            RawFrame[] frames;
-            FSharpFunc<RawFrame, Frame> decode;
-            frames = RawFrameReader.Read(input);
-            decode = new DecodeFunc();
+            RawFrame[] frames = RawFrameReader.Read(input);
             // SeqModule.Map is lazy, so each RawFrame is decoded only when the sequence is
             // enumerated.
-            return FrameContainer.FromFrames(SeqModule.Map<RawFrame, Frame>(decode, frames));
+            return FrameContainer.FromFrames(SeqModule.Map<RawFrame, Frame>(new DecodeFunc(), frames));
         }
 
         internal static FrameContainer LoadPackage(ArraySegment<byte> input)
         {
-            int marker;
             FSharpFunc<ArraySegment<byte>, FrameContainer> loader;
             // BitConverter reads the first four bytes of the segment in machine byte order and
             // throws if fewer than four bytes are present. Only an exact match with the constant
             // below selects the encrypted reader; every other marker falls back to the legacy
             // decoder.
-            marker = BitConverter.ToInt32(input.Array, input.Offset);
+            int marker = BitConverter.ToInt32(input.Array, input.Offset);
             switch (marker - 1179929684)
             {
                 case 0:
@@ -81,13 +75,9 @@ namespace Jalterex.Firmware
 
         internal static FrameContainer CreateEmpty(ArraySegment<byte> input)
         {
-            Version version;
-            int? deviceId;
-            version = new Version();
-            deviceId = default(int?);
             // The empty container has version 0.0 and no device id. The first set compares
             // exactly, while the second set and the dictionary ignore case.
-            return new FrameContainer(version, deviceId, null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
+            return new FrameContainer(new Version(), null, null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
         }
 
         internal static FrameContainer LoadImage(ArraySegment<byte> input)
@@ -98,9 +88,7 @@ namespace Jalterex.Firmware
             switch (BitConverter.ToInt32(input.Array, input.Offset) - 21843277)
             {
                 case 0:
-                    int? deviceId;
-                    deviceId = DeviceIdParser.Parse(input);
-                    return new FrameContainer(VersionParser.Parse(input), deviceId, null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
+                    return new FrameContainer(VersionParser.Parse(input), DeviceIdParser.Parse(input), null, input, new HashSet<string>(StringComparer.Ordinal), new HashSet<string>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase), SeqModule.Empty<Frame>());
                 default:
                     return CreateEmpty(input);
             }
@@ -109,7 +97,6 @@ namespace Jalterex.Firmware
         [CompilationArgumentCounts(new int[] { 1, 1, })]
         internal static FrameContainer Load(string name, ArraySegment<byte> input)
         {
-            Frame[] frames;
             // A null name is rejected with an exception; every non-null name gives a container.
             if (name != null)
             {
@@ -117,14 +104,12 @@ namespace Jalterex.Firmware
                 // two suffixes takes the earlier branch. Matching ignores case.
                 if (name.EndsWith(o.ay(795693415), StringComparison.OrdinalIgnoreCase))
                 {
-                    frames = LegacyFrameReader.Decode(input);
-                    return FrameContainer.FromFrames(frames);
+                    return FrameContainer.FromFrames(LegacyFrameReader.Decode(input));
                 }
 
                 if (name.EndsWith(o.ay(795693332), StringComparison.OrdinalIgnoreCase))
                 {
-                    frames = LegacyFrameReader.Decode(input);
-                    return FrameContainer.FromFrames(frames);
+                    return FrameContainer.FromFrames(LegacyFrameReader.Decode(input));
                 }
 
                 if (name.EndsWith(o.ay(795693313), StringComparison.OrdinalIgnoreCase))
@@ -207,17 +192,11 @@ namespace Jalterex.Firmware
 
         internal static int? ParseText(string text)
         {
-            int value;
-            bool parsed;
-            value = 0;
-            parsed = int.TryParse(text, out value);
-            if (parsed)
+            if (int.TryParse(text, out int value))
             {
-                return new Nullable<int>(value);
+                return value;
             }
-            int? none;
-            none = default(int?);
-            return none;
+            return null;
         }
 
         internal static int? Parse(ArraySegment<byte> input)
@@ -225,9 +204,8 @@ namespace Jalterex.Firmware
             int? result;
             try
             {
-                int end;
+                int end = input.Offset + input.Count;
                 FSharpOption<int> start;
-                end = input.Offset + input.Count;
                 // A device id exists only if the image is longer than 284 bytes. Otherwise start
                 // stays unset and the slice yields an empty string, which does not parse.
                 if (input.Count <= 284)
@@ -242,12 +220,10 @@ namespace Jalterex.Firmware
                 FSharpOption<int> terminator;
                 if (start != null)
                 {
-                    int position;
-                    int index;
-                    position = start.Value;
+                    int position = start.Value;
                     // The search for the zero terminator is limited to the end of this segment,
                     // not the whole backing array.
-                    index = Array.IndexOf<byte>(input.Array, (byte)0, position, end - position);
+                    int index = Array.IndexOf<byte>(input.Array, 0, position, end - position);
                     if (index < 0)
                     {
                         terminator = null;
@@ -262,15 +238,13 @@ namespace Jalterex.Firmware
                     terminator = null;
                 }
 
-                Tuple<FSharpOption<int>, FSharpOption<int>> bounds;
-                bounds = new Tuple<FSharpOption<int>, FSharpOption<int>>(start, terminator);
                 // For example, the bytes "1234" followed by 0 at offset 284 give 1234. A missing
                 // terminator, an empty text or a text longer than 8 characters gives null.
-                result = ParseText(CreateTextReader(input.Array).Invoke(bounds));
+                result = ParseText(CreateTextReader(input.Array).Invoke(new Tuple<FSharpOption<int>, FSharpOption<int>>(start, terminator)));
             }
             catch (Exception)
             {
-                result = default(int?);
+                result = null;
             }
             return result;
         }
@@ -286,19 +260,15 @@ namespace Jalterex.Firmware
 
             public override string Invoke(Tuple<FSharpOption<int>, FSharpOption<int>> bounds)
             {
-                FSharpOption<int> start;
-                FSharpOption<int> end;
-                start = bounds.Item1;
-                end = bounds.Item2;
+                FSharpOption<int> start = bounds.Item1;
+                FSharpOption<int> end = bounds.Item2;
                 if (start != null)
                 {
                     if (end != null)
                     {
-                        int endIndex;
-                        int startIndex;
+                        int endIndex = end.Value;
+                        int startIndex = start.Value;
                         bool fits;
-                        endIndex = end.Value;
-                        startIndex = start.Value;
                         if (endIndex > startIndex)
                         {
                             // At most 8 characters are accepted, and a terminator at the start
@@ -350,27 +320,19 @@ namespace Jalterex.Firmware
 
         internal static RawFrame[] Read(ArraySegment<byte> input)
         {
-            Tuple<byte[], byte[], byte[], byte[]> parts;
-            byte[] signature;
-            byte[] salt;
-            byte[] iv;
-            byte[] payload;
-            ArraySegment<byte> content;
-            bool valid;
-            parts = SplitPackage(input);
-            signature = parts.Item4;
-            salt = parts.Item1;
-            iv = parts.Item2;
-            payload = parts.Item3;
+            Tuple<byte[], byte[], byte[], byte[]> parts = SplitPackage(input);
+            byte[] signature = parts.Item4;
+            byte[] salt = parts.Item1;
+            byte[] iv = parts.Item2;
+            byte[] payload = parts.Item3;
             // The key is derived from the key material and the per-file salt with 1000 rounds into
             // 32 bytes, and is then used with the iv to decrypt the payload. This is the same
             // chain as in Decrypt.
-            content = FrameData(DecryptAes(DeriveKey(GetKey(), salt, 1000, 32), iv, payload));
+            ArraySegment<byte> content = FrameData(DecryptAes(DeriveKey(GetKey(), salt, 1000, 32), iv, payload));
             // The signature is checked against the decrypted content, not the ciphertext, and
             // before any frame is parsed. A mismatch throws, so a tampered payload never produces
             // frames.
-            valid = Signature.Verify(o.ay(795694472), signature, Signature.Sign(o.ay(795694472), content));
-            if (!valid)
+            if (!Signature.Verify(o.ay(795694472), signature, Signature.Sign(o.ay(795694472), content)))
             {
                 throw new Exception(o.ay(795693545));
             }
@@ -497,12 +459,10 @@ namespace Jalterex.Firmware
 
         internal static FSharpOption<int> FindTerminator(ArraySegment<byte> input, int end, FSharpOption<int> start)
         {
-            int position;
-            int index;
             if (start != null)
             {
-                position = start.Value;
-                index = Array.IndexOf<byte>(input.Array, (byte)0, position, end - position);
+                int position = start.Value;
+                int index = Array.IndexOf<byte>(input.Array, 0, position, end - position);
                 if (index < 0)
                 {
                     return null;
@@ -515,45 +475,11 @@ namespace Jalterex.Firmware
 
         internal static Version ParseText(string text)
         {
-            Version version;
-            bool parsed;
-            version = null;
             // Version.TryParse sets the parts that are not given to -1, so only parts greater than
             // 0 count below.
-            parsed = Version.TryParse(text, out version);
-            bool majorOrMinor;
-            bool upToBuild;
-            bool anyPart;
-            if (parsed)
+            if (Version.TryParse(text, out Version version))
             {
-                if (version.Major > 0)
-                {
-                    majorOrMinor = true;
-                }
-                else
-                {
-                    majorOrMinor = version.Minor > 0;
-                }
-
-                if (majorOrMinor)
-                {
-                    upToBuild = true;
-                }
-                else
-                {
-                    upToBuild = version.Build > 0;
-                }
-
-                if (upToBuild)
-                {
-                    anyPart = true;
-                }
-                else
-                {
-                    anyPart = version.Revision > 0;
-                }
-
-                if (anyPart)
+                if (version.Major > 0 || version.Minor > 0 || version.Build > 0 || version.Revision > 0)
                 {
                     return version;
                 }
@@ -566,11 +492,8 @@ namespace Jalterex.Firmware
             Version result;
             try
             {
-                int end;
+                int end = input.Offset + input.Count;
                 FSharpOption<int> start;
-                FSharpOption<int> terminator;
-                Tuple<FSharpOption<int>, FSharpOption<int>> bounds;
-                end = input.Offset + input.Count;
                 // The version text starts at offset 292 and needs at least one byte after it.
                 // Unlike the device id, its length is not capped.
                 if (input.Count <= 292)
@@ -582,9 +505,8 @@ namespace Jalterex.Firmware
                     start = FSharpOption<int>.Some(input.Offset + 292);
                 }
 
-                terminator = FindTerminator(input, end, start);
-                bounds = new Tuple<FSharpOption<int>, FSharpOption<int>>(start, terminator);
-                result = ParseText(CreateTextReader(input.Array).Invoke(bounds));
+                FSharpOption<int> terminator = FindTerminator(input, end, start);
+                result = ParseText(CreateTextReader(input.Array).Invoke(new Tuple<FSharpOption<int>, FSharpOption<int>>(start, terminator)));
             }
             catch (Exception)
             {
@@ -604,18 +526,14 @@ namespace Jalterex.Firmware
 
             public override string Invoke(Tuple<FSharpOption<int>, FSharpOption<int>> bounds)
             {
-                FSharpOption<int> start;
-                FSharpOption<int> end;
-                start = bounds.Item1;
-                end = bounds.Item2;
+                FSharpOption<int> start = bounds.Item1;
+                FSharpOption<int> end = bounds.Item2;
                 if (start != null)
                 {
                     if (end != null)
                     {
-                        int endIndex;
-                        int startIndex;
-                        endIndex = end.Value;
-                        startIndex = start.Value;
+                        int endIndex = end.Value;
+                        int startIndex = start.Value;
                         // If the terminator sits right at start, this yields an empty string,
                         // which does not parse.
                         return Encoding.ASCII.GetString(array, startIndex, endIndex - startIndex);

@@ -10,61 +10,50 @@ namespace Jalterex.Firmware
       /// Maps one raw record to a typed frame. Any record that matches no case below ends up in the
       /// final default and is kept as unknown with its kind and raw bytes.
       /// </summary>
-      internal static Frame Decode(RawFrame r)
+      internal static Frame Decode(RawFrame frame)
       {
-        switch (r.Kind)
+        switch (frame.Kind)
         {
           // A kind-1 record whose id is not the version id falls through to unknown.
           case FrameKind.Version:
             {
-              if (r.Id == FrameTypeIds.Version)
+              if (frame.Id == FrameTypeIds.Version)
               {
-                var r1 = r.Payload;
-                return Frame.NewVersion(Decode(r1));
+                return Frame.NewVersion(Decode(frame.Payload));
               }
               break;
             }
         }
-        switch (r.Kind)
+        switch (frame.Kind)
         {
           case FrameKind.UInt32:
             {
-              var r1 = r.Payload;
               // A kind-2 payload of any length other than four bytes is kept as unknown.
-              if (r1.Count == 4)
+              if (frame.Payload.Count == 4)
               {
-                var r2 = r.Id;
-                var r3 = r.Payload;
                 // BitConverter reads in the host machine's byte order.
-                return Frame.NewUInt32(r2, BitConverter.ToUInt32(r3.Array, r3.Offset));
+                return Frame.NewUInt32(frame.Id, BitConverter.ToUInt32(frame.Payload.Array, frame.Payload.Offset));
               }
               break;
             }
         }
-        switch (r.Kind)
+        switch (frame.Kind)
         {
           case FrameKind.Blob:
             {
-              return Frame.NewBlob(r.Id, r.Payload);
+              return Frame.NewBlob(frame.Id, frame.Payload);
             }
           case FrameKind.Set:
             {
-              var r1 = r.Id;
-              var r2 = r.Payload;
-              return Frame.NewSet(r1, DecodeSet(r2));
+              return Frame.NewSet(frame.Id, DecodeSet(frame.Payload));
             }
           case FrameKind.Map:
             {
-              var r1 = r.Id;
-              var r2 = r.Payload;
-              return Frame.NewMap(r1, DecodeMap(r2));
+              return Frame.NewMap(frame.Id, DecodeMap(frame.Payload));
             }
           default:
             {
-              var r1 = r.Id;
-              var r2 = r.Kind;
-              var r3 = r.Payload;
-              return Frame.NewUnknown(r1, r2, r3);
+              return Frame.NewUnknown(frame.Id, frame.Kind, frame.Payload);
             }
         }
       }

@@ -45,7 +45,7 @@ namespace Jalterex.Firmware
                 int position = payload.Offset;
                 while (position < end)
                 {
-                    int terminator = Array.IndexOf<byte>(payload.Array, (byte)0, position, end - position);
+                    int terminator = Array.IndexOf<byte>(payload.Array, 0, position, end - position);
                     if (terminator < 0)
                     {
                         terminator = end;
