@@ -125,8 +125,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                         // single selection.
                         if (item is StateItem stateItem)
                         {
-                            stateItem.Checked += ToggleButtonExtendedState_Checked;
-                            stateItem.Unchecked += ToggleButtonExtendedState_Unchecked;
+                            stateItem.Checked += StateItem_Checked;
+                            stateItem.Unchecked += StateItem_Unchecked;
                         }
                     }
 
@@ -139,8 +139,8 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                         RemoveVisualChild(child);
                         if (child is StateItem stateItem)
                         {
-                            stateItem.Checked -= ToggleButtonExtendedState_Checked;
-                            stateItem.Unchecked -= ToggleButtonExtendedState_Unchecked;
+                            stateItem.Checked -= StateItem_Checked;
+                            stateItem.Unchecked -= StateItem_Unchecked;
                         }
                     }
                     break;
@@ -152,9 +152,9 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
         /// <summary>
         /// Keeps exactly one item selected. Unchecking the last checked item checks it again.
         /// </summary>
-        private void ToggleButtonExtendedState_Unchecked(object sender, RoutedEventArgs e)
+        private void StateItem_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (!(sender is StateItem toggleButtonExtendedState))
+            if (!(sender is StateItem stateItem))
             {
                 return;
             }
@@ -163,7 +163,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             {
                 if (Children.All(child => child.IsChecked == false))
                 {
-                    toggleButtonExtendedState.IsChecked = true;
+                    stateItem.IsChecked = true;
                 }
             }
         }
@@ -171,23 +171,23 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
         /// <summary>
         /// Checking one item unchecks all the others and then publishes its State.
         /// </summary>
-        private void ToggleButtonExtendedState_Checked(object sender, RoutedEventArgs e)
+        private void StateItem_Checked(object sender, RoutedEventArgs e)
         {
-            if (!(sender is StateItem toggleButtonExtendedState))
+            if (!(sender is StateItem stateItem))
             {
                 return;
             }
 
             if ((Children.Count > 0) && Children.All(child => child.IsChecked == false))
             {
-                toggleButtonExtendedState.IsChecked = true;
+                stateItem.IsChecked = true;
                 return;
             }
 
-            Children.Where(child => !child.Equals(toggleButtonExtendedState)).ToList().ForEach(button => button.IsChecked = false);
+            Children.Where(child => !child.Equals(stateItem)).ToList().ForEach(button => button.IsChecked = false);
             // Setting State runs OnStatePropertyChanged, which sets IsChecked again from the new
             // value. This matches the selection just made.
-            State = toggleButtonExtendedState.State;
+            State = stateItem.State;
         }
 
         /// <summary>
@@ -518,16 +518,15 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return base.MeasureOverride(constraint);
             }
 
-            // This counts the collapsed children.
-            var childsVisibleCount = Children.Count(child => child.Visibility == Visibility.Collapsed);
+            var hiddenChildrenCount = Children.Count(child => child.Visibility == Visibility.Collapsed);
             // With 5 visible children and ButtonsInRow 2, this gives 5 / 2 = 2 rows. The
             // remainder 1 adds a third row. A single child gives 0 rows, which is raised to 1.
-            var rowCount = (Children.Count - childsVisibleCount) / ButtonsInRow;
+            var rowCount = (Children.Count - hiddenChildrenCount) / ButtonsInRow;
             if (rowCount == 0)
             {
                 rowCount++;
             }
-            else if ((Children.Count - childsVisibleCount) % ButtonsInRow > 0)
+            else if ((Children.Count - hiddenChildrenCount) % ButtonsInRow > 0)
             {
                 rowCount++;
             }
@@ -568,13 +567,13 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return arrangeBounds;
             }
 
-            var childsVisibleCount = Children.Count(x => x.Visibility == Visibility.Collapsed);
-            var rowCount = (Children.Count - childsVisibleCount) / ButtonsInRow;
+            var hiddenChildrenCount = Children.Count(x => x.Visibility == Visibility.Collapsed);
+            var rowCount = (Children.Count - hiddenChildrenCount) / ButtonsInRow;
             if (rowCount == 0)
             {
                 rowCount++;
             }
-            else if ((Children.Count - childsVisibleCount) % ButtonsInRow > 0)
+            else if ((Children.Count - hiddenChildrenCount) % ButtonsInRow > 0)
             {
                 rowCount++;
             }

@@ -131,10 +131,10 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                         AddLogicalChild(newChild);
                         AddVisualChild(newChild);
 
-                        if (newChild is StateItemMasked child && child != null)
+                        if (newChild is StateItemMasked child)
                         {
-                            child.Checked += ToggleButtonExtendedState_Checked;
-                            child.Unchecked += ToggleButtonExtendedState_Unchecked;
+                            child.Checked += StateItem_Checked;
+                            child.Unchecked += StateItem_Unchecked;
                         }
                     }
 
@@ -145,10 +145,10 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                         RemoveLogicalChild(newChild);
                         RemoveVisualChild(newChild);
 
-                        if (newChild is StateItemMasked child && child != null)
+                        if (newChild is StateItemMasked child)
                         {
-                            child.Checked -= ToggleButtonExtendedState_Checked;
-                            child.Unchecked -= ToggleButtonExtendedState_Unchecked;
+                            child.Checked -= StateItem_Checked;
+                            child.Unchecked -= StateItem_Unchecked;
                         }
                     }
                     
@@ -201,12 +201,12 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
             State = sum;
         }
 
-        private void ToggleButtonExtendedState_Unchecked(object sender, RoutedEventArgs e)
+        private void StateItem_Unchecked(object sender, RoutedEventArgs e)
         {
             CheckMask();
         }
 
-        private void ToggleButtonExtendedState_Checked(object sender, RoutedEventArgs e)
+        private void StateItem_Checked(object sender, RoutedEventArgs e)
         {
             CheckMask();
         }
@@ -255,7 +255,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return;
             }
 
-            if (!(d is StateSwitchMasked control) || control == null)
+            if (!(d is StateSwitchMasked control))
             {
                 return;
             }
@@ -279,7 +279,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return;
             }
 
-            if (!(d is StateSwitchMasked control) || control == null)
+            if (!(d is StateSwitchMasked control))
             {
                 return;
             }
@@ -303,7 +303,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return;
             }
 
-            if (!(d is StateSwitchMasked control) || control == null)
+            if (!(d is StateSwitchMasked control))
             {
                 return;
             }
@@ -418,7 +418,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
         
         private static void OnStatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (!(d is StateSwitchMasked control) || control == null)
+            if (!(d is StateSwitchMasked control))
             {
                 return;
             }
@@ -464,7 +464,7 @@ namespace Jalterex.WPF.Base.UserControls.StateSwitch
                 return;
             }
             
-            if (!(d is StateSwitchMasked control) || control == null)
+            if (!(d is StateSwitchMasked control))
             {
                 return;
             }
