@@ -104,12 +104,12 @@ namespace Jalterex.Firmware
                 // two suffixes takes the earlier branch. Matching ignores case.
                 if (name.EndsWith(o.ay(795693415), StringComparison.OrdinalIgnoreCase))
                 {
-                    return FrameContainer.FromFrames(LegacyFrameReader.Decode(input));
+                    return LoadLegacy(input);
                 }
 
                 if (name.EndsWith(o.ay(795693332), StringComparison.OrdinalIgnoreCase))
                 {
-                    return FrameContainer.FromFrames(LegacyFrameReader.Decode(input));
+                    return LoadLegacy(input);
                 }
 
                 if (name.EndsWith(o.ay(795693313), StringComparison.OrdinalIgnoreCase))
@@ -217,26 +217,9 @@ namespace Jalterex.Firmware
                     start = FSharpOption<int>.Some(input.Offset + 284);
                 }
 
-                FSharpOption<int> terminator;
-                if (start != null)
-                {
-                    int position = start.Value;
-                    // The search for the zero terminator is limited to the end of this segment,
-                    // not the whole backing array.
-                    int index = Array.IndexOf<byte>(input.Array, 0, position, end - position);
-                    if (index < 0)
-                    {
-                        terminator = null;
-                    }
-                    else
-                    {
-                        terminator = FSharpOption<int>.Some(index);
-                    }
-                }
-                else
-                {
-                    terminator = null;
-                }
+                // The search for the zero terminator is limited to the end of this segment, not the
+                // whole backing array.
+                FSharpOption<int> terminator = VersionParser.FindTerminator(input, end, start);
 
                 // For example, the bytes "1234" followed by 0 at offset 284 give 1234. A missing
                 // terminator, an empty text or a text longer than 8 characters gives null.
@@ -325,10 +308,9 @@ namespace Jalterex.Firmware
             byte[] salt = parts.Item1;
             byte[] iv = parts.Item2;
             byte[] payload = parts.Item3;
-            // The key is derived from the key material and the per-file salt with 1000 rounds into
-            // 32 bytes, and is then used with the iv to decrypt the payload. This is the same
-            // chain as in Decrypt.
-            ArraySegment<byte> content = FrameData(DecryptAes(DeriveKey(GetKey(), salt, 1000, 32), iv, payload));
+            // Decrypt derives the key from the key material and the per-file salt with 1000 rounds
+            // into 32 bytes, and then uses it with the iv to decrypt the payload.
+            ArraySegment<byte> content = FrameData(Decrypt(salt, iv, payload));
             // The signature is checked against the decrypted content, not the ciphertext, and
             // before any frame is parsed. A mismatch throws, so a tampered payload never produces
             // frames.
